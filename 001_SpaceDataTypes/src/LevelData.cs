@@ -8,7 +8,7 @@ namespace SpaceDataTypes
 {
     public class LevelData
     {
-        public enum KeyOrientation { Up, Down, Left, Right };
+        public enum KeyOrientation { RecipientRoofStack, RecipientDownStack, RecipientLeftStack, RecipientRightStack };
 		public static readonly Vector2 VortexSize = new Vector2(0.06f, 0.15f);
         /// <summary>
         /// With the vortex height factor 0.15, this gives 2560 * 0.15 = 384.

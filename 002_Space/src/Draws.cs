@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
-using Level2D_DataTypes;
 using Maximinus;
 using Maximinus.Menus;
 using GameTime = Microsoft.Xna.Framework.GameTime;

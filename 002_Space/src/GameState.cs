@@ -1,4 +1,4 @@
-using FaceCam;
+using static Space.FaceCam;
 using Maximinus;
 using System;
 using System.Collections.Generic;

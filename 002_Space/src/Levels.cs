@@ -95,6 +95,8 @@ namespace Space
         static int current = -1;
         static int previous = -1;
         public const int nbLevels = 22;
+        // Map cells: the levels and the "?!" info cell.
+        public const int LevelCount = nbLevels + 1;
         static List<Level> levels = new List<Level>(); 
         static bool loaded = false;
         public static int Current { get { return current; } }

@@ -1,6 +1,7 @@
 using System;
 using Maximinus;
 using Microsoft.Xna.Framework;
+using Threading = Maximinus.Threading;
 
 namespace Space
 {
