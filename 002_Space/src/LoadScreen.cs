@@ -2,6 +2,7 @@ using System;
 using Maximinus;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using SpaceDataTypes;
 
 namespace Space
 {

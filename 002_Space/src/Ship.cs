@@ -384,8 +384,8 @@ namespace Space
                 }
                 else
                 {
-                    float ratio = (float)DeadTimer.ElapsedRatio(Updates.gameTime);
-                    if (ratio >= 1)
+                    float deadRatio = (float)DeadTimer.ElapsedRatio(Updates.gameTime);
+                    if (deadRatio >= 1)
                     {
                         DeadTimer.Stop();
 
