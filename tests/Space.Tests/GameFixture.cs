@@ -100,11 +100,14 @@ namespace Space.Tests
         struct SdlEvent
         {
             [FieldOffset(0)] public uint Type;
+            [FieldOffset(8)] public uint WindowID;
             [FieldOffset(12)] public byte State;
             [FieldOffset(20)] public int Sym;
         }
         [DllImport("libSDL2-2.0.so.0")]
         static extern int SDL_PushEvent(ref SdlEvent e);
+        [DllImport("libSDL2-2.0.so.0")]
+        static extern uint SDL_GetWindowID(IntPtr window);
 
         static int Sym(Keys key)
         {
@@ -127,7 +130,7 @@ namespace Space.Tests
         public void Focus(bool gained) { Push(0x200u, (byte)(gained ? 12 : 13), 0); }
         void Push(uint type, byte state, int sym)
         {
-            SdlEvent e = new SdlEvent { Type = type, State = state, Sym = sym };
+            SdlEvent e = new SdlEvent { Type = type, WindowID = SDL_GetWindowID(game.Window.Handle), State = state, Sym = sym };
             SDL_PushEvent(ref e);
             Frames(3);
         }
