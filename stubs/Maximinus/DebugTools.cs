@@ -18,7 +18,6 @@ namespace Maximinus.DebugTools
         {
             public int Bar;
             public string Name;
-            public Color Color;
             public double Begin, End = -1;
         }
 
@@ -34,7 +33,7 @@ namespace Maximinus.DebugTools
 
         public void BeginMark(int bar, string name, Color color)
         {
-            Marks.Add(new Mark { Bar = bar, Name = name, Color = color, Begin = watch.Elapsed.TotalMilliseconds });
+            Marks.Add(new Mark { Bar = bar, Name = name, Begin = watch.Elapsed.TotalMilliseconds });
         }
 
         public void EndMark(int bar, string name)

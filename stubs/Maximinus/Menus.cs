@@ -49,7 +49,6 @@ namespace Maximinus.Menus
             }
         }
 
-        public abstract void render(Drawing2D draw2D, GameTime gameTime);
 
         public abstract void HandleInput(Utils.Input.ActionMenu action);
     }
@@ -222,7 +221,7 @@ namespace Maximinus.Menus
             return e.Text == null ? new Vector2(0, SeparatorHeight) : draw2D.Font.MeasureString(RowText(e));
         }
 
-        public override void render(Drawing2D draw2D, GameTime gameTime)
+        public void render(Drawing2D draw2D, GameTime gameTime)
         {
             const float depth = 0.005f;
             Rectangle overlay = Overlay;

@@ -37,11 +37,12 @@ namespace Maximinus
         private readonly SpriteBatch spriteBatch;
         private readonly string textureFilename;
         private readonly int howManyEffects;
-        private readonly bool dontUseGameTime, worldPositions;
+        private readonly bool dontUseGameTime;
         private Texture2D texture;
         private Particle2D[] particles;
 
-        // dontUseGameTime: each Update is one 1/60 s step. worldPositions: drawn through the camera offset.
+        // dontUseGameTime: each Update is one 1/60 s step. Every system is drawn in world positions,
+        // through the camera offset.
         public ParticleSystem2D(Game game, SpriteBatch spriteBatch, string textureFilename, int howManyEffects,
                                 bool dontUseGameTime, bool worldPositions) : base(game)
         {
@@ -49,7 +50,6 @@ namespace Maximinus
             this.textureFilename = textureFilename;
             this.howManyEffects = howManyEffects;
             this.dontUseGameTime = dontUseGameTime;
-            this.worldPositions = worldPositions;
         }
 
         // World to screen: the focus sits at the screen centre, plus offset.
@@ -175,7 +175,7 @@ namespace Maximinus
         // half size over their life. The game's batch is non-premultiplied, so only alpha fades.
         public void DrawManual(GameTime gameTime)
         {
-            var shift = worldPositions ? screenCenter + offset - focus : Vector2.Zero;
+            var shift = screenCenter + offset - focus;
             var origin = new Vector2(texture.Width / 2f, texture.Height / 2f);
             foreach (var p in particles)
             {

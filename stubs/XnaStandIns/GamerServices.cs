@@ -51,18 +51,12 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class SignedInGamer
     {
-        public readonly PlayerIndex PlayerIndex;
         public readonly GamerPrivileges Privileges = new GamerPrivileges();
-
-        internal SignedInGamer(PlayerIndex playerIndex)
-        {
-            PlayerIndex = playerIndex;
-        }
     }
 
     public class SignedInGamerCollection
     {
-        static readonly SignedInGamer playerOne = new SignedInGamer(PlayerIndex.One);
+        static readonly SignedInGamer playerOne = new SignedInGamer();
 
         /// <summary>
         /// Player one is signed in; no other player is.

@@ -25,17 +25,19 @@ namespace Space.Tests
         static Thread thread;
         static readonly ConcurrentQueue<Action> actions = new ConcurrentQueue<Action>();
         static Exception failure;
+        static int draws;
 
         public Game1 Game { get { return game; } }
         public bool Ended { get { return !thread.IsAlive; } }
 
-        class Driver : GameComponent
+        class Driver : DrawableGameComponent
         {
             public Driver(Game game) : base(game) { }
             public override void Update(GameTime gameTime)
             {
                 while (actions.TryDequeue(out Action a)) a();
             }
+            public override void Draw(GameTime gameTime) { draws++; }
         }
 
         public GameFixture()
@@ -132,7 +134,9 @@ namespace Space.Tests
         {
             SdlEvent e = new SdlEvent { Type = type, WindowID = SDL_GetWindowID(game.Window.Handle), State = state, Sym = sym };
             SDL_PushEvent(ref e);
-            Frames(3);
+            // Two drawn frames: SDL's queue has been read and the updates after it have run.
+            int drawn = draws;
+            Wait(() => draws >= drawn + 2, 10, false);
         }
 
         /// <summary>A press and release, as the game's release-triggered actions need.</summary>

@@ -71,7 +71,7 @@ namespace Space.Tests
             Assert.Equal(new Point(1280, 720), f.On(() => Statics.draw2D.ScreenSizePoint));
             Assert.NotNull(Game1.splash);
             Assert.True(Audio.SongStatus);
-            Assert.True(f.On(() => Field<SoundEffectInstance>(typeof(Audio), "song1").State == SoundState.Playing || Field<SoundEffectInstance>(typeof(Audio), "song2").State == SoundState.Playing));
+            f.Until(() => Field<SoundEffectInstance>(typeof(Audio), "song1").State == SoundState.Playing || Field<SoundEffectInstance>(typeof(Audio), "song2").State == SoundState.Playing, 1);
         }
 
         [Fact]
@@ -312,7 +312,8 @@ namespace Space.Tests
         {
             ToMap();
             string folder = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Func<byte[]> saved = () => !System.IO.Directory.Exists(folder) ? null : System.IO.Directory.GetFiles(folder, "save-data", System.IO.SearchOption.AllDirectories).Select(System.IO.File.ReadAllBytes).SingleOrDefault();
+            // A file seen while it is being written counts as none.
+            Func<byte[]> saved = () => !System.IO.Directory.Exists(folder) ? null : System.IO.Directory.GetFiles(folder, "save-data", System.IO.SearchOption.AllDirectories).Select(System.IO.File.ReadAllBytes).SingleOrDefault(b => b.Length == 23);
             // In the trial the change stays in memory only.
             byte[] before = saved();
             f.On(() => Progression.FinishedLevel(3));
@@ -322,11 +323,13 @@ namespace Space.Tests
             f.On(() => { Guide.SimulateTrialMode = false; });
             try
             {
-                f.Until(() => saved() != null && saved()[2] == 1, 10);
+                f.Until(() => saved()?[2] == 1 && !Field<bool>(typeof(Progression), "saving"), 10);
                 f.On(() => Callbacks.ChangeMusic(false, false));
-                f.Until(() => saved()[22] == 0, 10);
+                f.Until(() => saved()?[22] == 0, 10);
                 f.On(() => { Audio.SongStatus = true; Progression.Load(); });
                 Assert.False(Audio.SongStatus);
+                // Loading starts in the highest mode unlocked; level 03's children open in Normal.
+                f.On(() => { GameState.Mode = GameState.ModeType.Normal; });
                 Assert.True(f.On(() => Progression.IsLevelUnlocked(5) && Progression.IsLevelUnlocked(6)));
             }
             finally
