@@ -124,12 +124,18 @@ namespace Space.Tests
             // Full thrust into the walls until the last life is gone.
             f.KeyDown(Keys.Space);
             f.Until(() => ship.LifeCurrent < Ship.LifeMax, 30);
+            Assert.True(f.On(() => AnyActive(Ship.sparks)));
             f.Until(() => !ship.Enabled, 60);
             f.KeyUp(Keys.Space);
             Assert.Equal(0, f.On(() => ship.LifeCurrent));
             // Restarts by itself after 5 s, flying back to the start pad.
             f.Until(() => ship.transitionTimer.Started, 10);
             f.Until(() => ship.Enabled && ship.LifeCurrent == Ship.LifeMax, 10);
+        }
+
+        static bool AnyActive(Maximinus.ParticleSystem2D system)
+        {
+            return ((Maximinus.Particle2D[])typeof(Maximinus.ParticleSystem2D).GetProperty("GetParticles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).Any(p => p.Active);
         }
 
         static Vector2 Pos(Pawns.Pawn pawn)
@@ -149,7 +155,7 @@ namespace Space.Tests
             f.Until(() => Pawns.Key.AllKeysActivated, 5);
             f.KeyUp(Keys.Space);
             f.Frames(10);
-            Assert.Contains((Maximinus.Particle2D[])typeof(Maximinus.ParticleSystem2D).GetProperty("GetParticles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Pawns.endParticles2), p => p.Active);
+            Assert.True(f.On(() => AnyActive(Pawns.endParticles2)));
             Assert.False(Progression.IsLevelUnlocked(1));
 
             f.On(() => ship.Reset(new Vector2(Pawns.EndRect.Center.X, Pawns.EndRect.Center.Y)));
