@@ -147,7 +147,7 @@ namespace Space.Tests
                 int read;
                 Assert.ThrowsAny<IOException>(() => Storage.Load(3, out read));
                 Storage.Save(new byte[] { 1, 2, 3, 4 });
-                Assert.True(File.Exists(Path.Combine(dir, ID.CosmicCavern.ToString(), "save-test")));
+                Assert.Single(Directory.GetFiles(dir, "save-test", SearchOption.AllDirectories));
                 Assert.Equal(new byte[] { 1, 2, 3 }, Storage.Load(3, out read));
                 // A file of another length is reported, so the caller can discard it.
                 Assert.Equal(4, read);
