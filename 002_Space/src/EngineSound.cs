@@ -24,7 +24,7 @@ namespace Space.Menus
 
         public void Update(GameTime gameTime, bool engaged, float ratio)
         {
-            float target = engaged ? MathHelper.Clamp(ratio, 0f, 1f) : 0f;
+            float target = engaged ? ratio : 0f;
             float current = instance.Volume / volumeMax;
             if (current < target)
                 current = MathHelper.Min(Utils.incrementRatio(current, 30), target);
