@@ -105,7 +105,7 @@ namespace ContentBuilder
             Sprite("sprites/dot", 8, 8, White, Shape.Disc, false, 0);
 
             Fonts.Write(Path.Combine(dir, "fonts/font1.xnb"), 18);
-            Fonts.Write(Path.Combine(dir, "fonts/font2.xnb"), 24);
+            Fonts.Write(Path.Combine(dir, "fonts/font2.xnb"), 18);
             Fonts.Write(Path.Combine(dir, "fonts/fontmedium.xnb"), 30);
             Fonts.Write(Path.Combine(dir, "fonts/fontsmall.xnb"), 14);
 
