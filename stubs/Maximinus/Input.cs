@@ -34,6 +34,15 @@ namespace Maximinus
                 return IsDown(Multiplayer.CurrentState(playerIndex), action) && !IsDown(Multiplayer.PreviousState(playerIndex), action);
             }
 
+            // Whether action was already down on a pad in the update before, as when a button is held.
+            public static bool WasDown(ActionMenu action)
+            {
+                for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
+                    if (IsDown(Multiplayer.PreviousState(i), action))
+                        return true;
+                return false;
+            }
+
             // Directions come from the D-pad or the left stick.
             static bool IsDown(GamePadState s, ActionMenu action)
             {

@@ -150,7 +150,8 @@ namespace Maximinus.Menus
 
         // Up/Down (and Press) step to the previous/next row that is not empty, B goes to the
         // last one, Left/Right cycle the choices of the selected row. A screen still fading in
-        // or out takes no input, so the press that opened it does not move it.
+        // or out takes no input, so the press that opened it does not move it; a Press that is
+        // held, and so handed in again at every update, acts once.
         public override void HandleInput(Utils.Input.ActionMenu action)
         {
             if (state != State.ENABLED)
@@ -162,7 +163,8 @@ namespace Maximinus.Menus
                     break;
                 case Utils.Input.ActionMenu.Down:
                 case Utils.Input.ActionMenu.Press:
-                    Move(1);
+                    if (action == Utils.Input.ActionMenu.Down || !Utils.Input.WasDown(action))
+                        Move(1);
                     break;
                 case Utils.Input.ActionMenu.B:
                     Selection = entries.FindLastIndex(e => e.Selectable);

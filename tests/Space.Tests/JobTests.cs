@@ -267,6 +267,9 @@ namespace Space.Tests
             f.Press(Keys.Up);
             Assert.Equal(0, f.On(() => Draws.infoScreen.Selection));
             f.Until(() => Menu("creditScreen").state == Screen.State.ENABLED);
+            // A tap of A, handed on at each update it is down, moves one row.
+            f.Press(Keys.Space);
+            Assert.Equal(1, f.On(() => Draws.infoScreen.Selection));
             f.Press(Keys.Escape);
         }
 

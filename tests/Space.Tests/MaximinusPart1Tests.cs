@@ -50,12 +50,12 @@ namespace Space.Tests
             Assert.Equal(1f, Timer.Ratio(At(30), 1, 4));
         }
 
-        class TestInput : InputV2
+        internal class TestInput : InputV2
         {
         }
 
         // Sets the keys MonoGame's keyboard reports, as SDL's key events do.
-        static void Hold(params Keys[] keys)
+        internal static void Hold(params Keys[] keys)
         {
             typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new List<Keys>(keys) });
         }

@@ -1,9 +1,11 @@
 // Tests of the menu rules the info menu rests on (replacement of the maker's library, Maximinus.Menus).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Maximinus.Menus;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Action = Maximinus.Utils.Input.ActionMenu;
 
@@ -55,8 +57,38 @@ namespace Space.Tests
                 seen.Add(menu.Selection);
             }
             Assert.Equal(new[] { 2, 1, 0, 0 }, seen);
+        }
 
-            // The trial end in Updates.Update reaches Quit from the first row.
+        [Fact]
+        public void AHeldPressMovesOneRowAndTheTrialEndStillReachesQuit()
+        {
+            MenuScreen menu = InfoMenu();
+            Enabled(menu);
+            var input = new MaximinusPart1Tests.TestInput();
+            FieldInfo keysField = typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
+            object sdlKeys = keysField.GetValue(null);
+            try
+            {
+                // While A is down, Callbacks.HandleThrust_Analog hands a Press on at every update.
+                MaximinusPart1Tests.Hold(Keys.Space);
+                for (int i = 0; i < 3; i++)
+                {
+                    input.GetCurrentState();
+                    menu.HandleInput(Action.Press);
+                    input.UpdatePreviousStates();
+                }
+                Assert.Equal(1, menu.Selection);
+                MaximinusPart1Tests.Hold();
+                input.GetCurrentState();
+                input.UpdatePreviousStates();
+            }
+            finally
+            {
+                keysField.SetValue(null, sdlKeys);
+            }
+
+            // The trial end in Updates.Update, with A up, reaches Quit from the first row.
+            menu.HandleInput(Action.Up);
             for (int i = 0; i < 3 && menu.Selection != 5; i++)
                 menu.HandleInput(menu.Selection == 0 ? Action.MENU_SELECT : Action.MENU_BACK);
             Assert.Equal(5, menu.Selection);
