@@ -1,7 +1,8 @@
 // Stand-in for a device this machine lacks, the game pad (not part of the maker's library):
-// where player one has no pad connected, the keyboard plays that pad. Arrows: left stick and
-// D-pad; Space: A; Enter: Start; Escape: Back; B, X, Y: B, X, Y; Q and E: left and right
-// shoulder. Keyboard.GetState is only meaningful on the game thread, where input is read.
+// where player one has no pad connected, the keyboard plays that pad. Arrows: the D-pad alone,
+// as the game turns the ship once for each stick and once for the D-pad, and the map and menus
+// read the D-pad too; Space: A; Enter: Start; Escape: Back; B, X, Y: B, X, Y; Q and E: left and
+// right shoulder. Keyboard.GetState is only meaningful on the game thread, where input is read.
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
@@ -26,13 +27,8 @@ namespace Maximinus
             for (int i = 0; i < keys.Length; i++)
                 if (k.IsKeyDown(keys[i]))
                     down |= buttons[i];
-            ButtonState up = State(k, Keys.Up), below = State(k, Keys.Down), left = State(k, Keys.Left), right = State(k, Keys.Right);
-            Vector2 stick = new Vector2((int)right - (int)left, (int)up - (int)below);
-            // A diagonal is a full push, as on a round stick.
-            if (stick != Vector2.Zero)
-                stick.Normalize();
-            return new GamePadState(new GamePadThumbSticks(stick, Vector2.Zero), new GamePadTriggers(0, 0), new GamePadButtons(down),
-                                    new GamePadDPad(up, below, left, right));
+            return new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(0, 0), new GamePadButtons(down),
+                                    new GamePadDPad(State(k, Keys.Up), State(k, Keys.Down), State(k, Keys.Left), State(k, Keys.Right)));
         }
 
         static ButtonState State(KeyboardState k, Keys key)

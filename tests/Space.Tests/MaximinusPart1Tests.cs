@@ -83,7 +83,7 @@ namespace Space.Tests
                 Assert.True(InputV2.isPressed(pad, Buttons.A));
                 Assert.True(input.XboxButtonIsPushed(Buttons.A));
                 Assert.Equal(Vector2.UnitY, InputV2.DPadVectorStatic(pad));
-                Assert.Equal(Vector2.UnitY, pad.ThumbSticks.Left);
+                Assert.Equal(Vector2.Zero, pad.ThumbSticks.Left);
                 Assert.True(input.ButtonEventTriggered(Utils.Input.ActionMenu.Up));
                 Assert.True(input.ButtonEventTriggered(Utils.Input.ActionMenu.MENU_SELECT));
                 input.UpdatePreviousStates();
@@ -108,7 +108,6 @@ namespace Space.Tests
             GamePadState all = PadKeyboard.FromKeys(new KeyboardState(Keys.Escape, Keys.B, Keys.X, Keys.Y, Keys.Q, Keys.E, Keys.Left));
             Assert.True(all.IsButtonDown(Buttons.Back | Buttons.B | Buttons.X | Buttons.Y | Buttons.LeftShoulder | Buttons.RightShoulder | Buttons.DPadLeft));
             Assert.False(all.IsButtonDown(Buttons.A) || all.IsButtonDown(Buttons.Start));
-            Assert.Equal(-Vector2.UnitX, all.ThumbSticks.Left);
         }
 
         [Fact]
