@@ -56,8 +56,10 @@ namespace ContentBuilder
             Texture("textures/button-endtrial", 160, 60, ScreenColor, Shape.Box);
             Texture("textures/mode-chooser", 260, 190, ScreenColor, Shape.Box);
             Texture("textures/game-name", 320, 100, ScreenColor, Shape.Box);
+            // My Games centres the box art at x 819 and writes the description from 65 pixels left
+            // of it: 460 wide, the description ends left of the video panel at x 720.
             foreach (string name in new[] { "gc", "pool", "missile", "slamdunk" })
-                Texture("textures/boxart-" + name, 180, 180, BoxColor, Shape.Box);
+                Texture("textures/boxart-" + name, 460, 180, BoxColor, Shape.Box);
 
             // The face cam: its backgrounds fit one 375-pixel noise tile.
             Texture("faces/faceBG", 200, 200, FaceBackColor, Shape.Box);
