@@ -88,7 +88,6 @@ namespace Space
 			if(data[level] < GameState.ModeByte)
 			{
 				data[level] = GameState.ModeByte;
-				if(levelNumber == (Levels.LevelCount - 1) && data[Progression.size - 2] < GameState.ModeByte) data[Progression.size - 2] = GameState.ModeByte;
 				Progression.Save();
 				if(levelNumber == (Levels.LevelCount - 1)) Draws.PromptUnlockedModeEnabled = true;
 			}
