@@ -36,12 +36,12 @@ namespace SpaceDataTypes
         public bool[] CollDataRotated(float rotation) { return CollData[CollDataIndex(rotation)]; }
 
         /// <summary>
-        /// Maps an angle in radians to one of CollDataPrecision masks; negative angles are first
-        /// moved into the range 0 to 2π.
+        /// Maps an angle in radians to one of CollDataPrecision masks; any angle is first moved
+        /// into the range 0 to 2π.
         /// </summary>
         public int CollDataIndex(float rotation)
         {
-            float a = rotation;
+            float a = rotation % MathHelper.TwoPi;
             if (a < 0) a += MathHelper.TwoPi;
             a /= MathHelper.TwoPi;
             // With precision 8, an angle of π gives 0.5 * 8 = index 4; the modulo turns a full

@@ -35,6 +35,8 @@ namespace Space.Tests
             Assert.Equal(new Point(16, 8), Extent(missile.CollDataRotated(0), missile.CollDataSize));
             Assert.Equal(new Point(8, 16), Extent(missile.CollDataRotated(MathHelper.PiOver2), missile.CollDataSize));
             Assert.True(missile.CollDataRotated(0)[missile.CollDataSize / 2 * (missile.CollDataSize + 1)]);
+            // Turns built up past a whole negative turn give the same mask.
+            Assert.Same(missile.CollDataRotated(1f), missile.CollDataRotated(1f - 2 * MathHelper.TwoPi));
             Assert.Equal(new Vector2(8, 4), missile.Origin);
 
             // The timer mine's halo is tested at rotation 0 only: a disc as wide as its texture.
