@@ -55,17 +55,15 @@ namespace Space
                 // true here means no collision, so the ship moves freely while a level is loading.
                 return true;
             }
-            // The ship rectangle is 2*radius wide, but the tile lookup box below uses radius/2 on
-            // each side. With radius 8, the rectangle is 16 wide while the lookup box is 8 wide.
+            // The tile lookup box below is the ship rectangle, 2*radius wide.
             Reset();
             //test and obtain indexes - and bounding rects if required
             //the tested pos is made an int array since it is the position of the ship
             Rectangle testedRect = new Rectangle((int)(testedPos.X - radius),
                 (int)(testedPos.Y - radius), radius * 2, radius * 2);
 
-            // radius/2 is integer division, so for radius 7 the half-size is 3.
-            Vector2 top_left = testedPos - new Vector2(radius/2, radius/2);
-            Vector2 bottom_right = testedPos + new Vector2(radius/2, radius/2);
+            Vector2 top_left = testedPos - new Vector2(radius, radius);
+            Vector2 bottom_right = testedPos + new Vector2(radius, radius);
             tileIndexes[0] = Levels.TileIndexForPos(new Vector2(top_left.X, top_left.Y));
             tileIndexes[1] = Levels.TileIndexForPos(new Vector2(bottom_right.X, top_left.Y));
             //the two elements from above may be the same

@@ -108,7 +108,8 @@ namespace Space
         public static LevelData CurrentLevel {get { return levels[CurrentIndex].data; }}
         public static Point TileIndexForPos(Vector2 pos)
         {
-            Point center = new Point((int)pos.X, (int)pos.Y);
+            // Tiles start Scale/2 before their multiple of TileSize, as Collision draws them.
+            Point center = new Point((int)pos.X + CurrentLevel.Scale / 2, (int)pos.Y + CurrentLevel.Scale / 2);
             return new Point(center.X / CurrentLevel.TileSize, center.Y / CurrentLevel.TileSize);
         }
         public static PixelPoint DataWithWorldPos(Vector2 pos)
