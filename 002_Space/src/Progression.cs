@@ -115,9 +115,10 @@ namespace Space
 
 		public static void Save()
 		{
-			// A save already running or a trial session skips the save; the flag is set inside the
-			// callback, so two calls in quick succession can both start a thread.
+			// A save already running or a trial session skips the save; the flag is set before the
+			// thread starts, so two calls in quick succession start one thread.
 			if(saving == true || Trial.IsTrial) return;
+			saving = true;
 			thread = new Threading.ManagedThread();
 			thread.AddTask(new Threading.ThreadTask(Progression.SaveCallback));
 		}
@@ -127,16 +128,19 @@ namespace Space
 			try
 			{
 				MusicStatusItem = Audio.SongStatus;
-				saving = true;
 				// Spins until game time has advanced by one second before writing; this runs on
 				// the worker thread, so the game loop keeps going.
 				double seconds = Updates.gameTime.TotalGameTime.TotalSeconds;
 				while(Updates.gameTime.TotalGameTime.TotalSeconds < (seconds + 1.00)) ;
 				Maximinus.Storage.Save(data);
-				saving = false;
-				thread.Kill();
 			}
 			catch(Exception) { }
+			// A failed write still ends the thread and lets the next change save again.
+			finally
+			{
+				thread.Kill();
+				saving = false;
+			}
 		}
 	}
 }

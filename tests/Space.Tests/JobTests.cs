@@ -333,6 +333,13 @@ namespace Space.Tests
             try
             {
                 f.Until(() => saved()?[2] == 1 && !Field<bool>(typeof(Progression), "saving"), 10);
+                // A write that fails ends its save; the next change is saved again.
+                string file = System.IO.Directory.GetFiles(folder, "save-data", System.IO.SearchOption.AllDirectories).Single();
+                System.IO.File.Delete(file);
+                System.IO.Directory.CreateDirectory(file);
+                f.On(() => Progression.Save());
+                f.Until(() => !Field<bool>(typeof(Progression), "saving"), 10);
+                System.IO.Directory.Delete(file);
                 f.On(() => Callbacks.ChangeMusic(false, false));
                 f.Until(() => saved()?[22] == 0, 10);
                 f.On(() => { Audio.SongStatus = true; Progression.Load(); });
