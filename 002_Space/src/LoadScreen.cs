@@ -55,10 +55,9 @@ namespace Space
                 Maximinus.FadeToBlack.FadeRectangle(Statics.draw2D, Statics.draw2D.ScreenSize * 0.5f, 1-ratio, 0.02f);
                 Statics.draw2D.SpriteBatch.Draw(Statics.Textures.ScreenHowto, Vector2.UnitX * MathHelper.Lerp(640, 1280, ratio), null, Utils.ColorWithAlpha(Color.White, alpha), 0f, Vector2.Zero, 1f, SpriteEffects.None, 0.0f);
                 Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Load1.Tex, centerPos, null, Utils.ColorWithAlpha(Color.White, alpha), 0f, Statics.Textures.Load1.Origin, 1f, SpriteEffects.None, 0.01f);
-                // Steps the dot around the outline at 10 positions per second and wraps with %.
-                // startTime is in seconds and is not scaled, so it shifts the phase rather than
-                // restarting at 0.
-                int offset = ((int)(Updates.gameTime.TotalGameTime.TotalSeconds * 10 - startTime)) % dotOffset.Length;
+                // Steps the dot around the outline at 10 positions per second from startTime and
+                // wraps with %.
+                int offset = ((int)((Updates.gameTime.TotalGameTime.TotalSeconds - startTime) * 10)) % dotOffset.Length;
                 Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Dot.Tex, centerPos + dotOffset[offset] * (float)Statics.Textures.Dot.Tex.Width, null, Utils.ColorWithAlpha(Color.Red, alpha), 0f, Statics.Textures.Dot.Origin * 0 + Statics.Textures.Load1.Origin, 1f, SpriteEffects.None, 0f);
                 centerPos.Y += Statics.draw2D.ScreenSize.Y * 0.125f;
                 Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Load2.Tex, centerPos + Vector2.UnitY * (float)Statics.Textures.Dot.Tex.Height / 2f, null, Utils.ColorWithAlpha(Color.White, alpha), 0f, Statics.Textures.Load2.Origin, 1f, SpriteEffects.None, 0f);
