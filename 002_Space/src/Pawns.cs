@@ -1076,7 +1076,7 @@ namespace Space
                     }
 
                     if (type != ProjectileType.Laser && !GameState.EndLevel && Statics.ship.Enabled && Vector2.Distance(Statics.ship.Position, Position) <
-                        Statics.ship.Radius + Radius)
+                        Statics.ship.Radius + Radius * Levels.CurrentLevel.Scale)
                     {
                         // 200f / 30 is the same value as Pawn.BlastSpeed.
                         Statics.ship.CollisionPawnCallback(Position, 200f / 30);
@@ -1101,7 +1101,7 @@ namespace Space
                 	{
                 		case ProjectileType.Missile:
                 			// The radius is converted from world units to level cells. The
-                			// ship-hit test below mixes it with world distances.
+                			// ship-hit test scales it back to world units.
                 			return (int) (Statics.Textures.Missile.CollDataSize * 0.5f / Levels.CurrentLevel.Scale);
                 		case ProjectileType.MachineGun: case ProjectileType.Laser:
                 		    return 0;

@@ -185,6 +185,17 @@ namespace Space.Tests
             f.On(() => ship.Reset(Pos(mine)));
             f.Until(() => !mine.Alive, 5);
             Assert.True(f.On(() => ship.Velocity != Vector2.Zero));
+
+            // A missile hits the ship within both radii, its own counted in world units.
+            object missile = f.On(() => ((Array)typeof(Pawns.TurretMachineGun).GetField("Projectiles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Pawns.list.First(p => p is Pawns.TurretMissile))).GetValue(0));
+            Assert.True(f.On(() =>
+            {
+                Vector2 start = Levels.CurrentLevel.start * Levels.CurrentLevel.Scale;
+                ship.Reset(start);
+                missile.GetType().GetMethod("Shoot").Invoke(missile, new object[] { start + new Vector2(ship.Radius + 4, 0), Vector2.UnitX });
+                missile.GetType().GetMethod("Update").Invoke(missile, null);
+                return ship.Velocity.X < 0;
+            }));
         }
 
         [Fact]
