@@ -695,10 +695,6 @@ namespace Space
             public override void Update(GameTime gameTime)
             {
                 base.Update(gameTime);
-
-                var rect = new Rectangle((int) (Position.X - sprite.Origin.X), (int) (Position.Y - sprite.Origin.Y),
-                                         sprite.Tex.Width, sprite.Tex.Height);
-                rotatedRect = new RotatedRectangle(rect, Rotation, new Vector2(rect.X + sprite.Origin.X, rect.Y + sprite.Origin.Y));
             }
 
             #region Rotated rectangle method vars
@@ -706,6 +702,10 @@ namespace Space
             /// <summary>Preferred method to check collisions against rotated objects. </summary>
             protected override void CheckCollision()
             {
+                // Rebuilt here, after base.Update has turned the pawn and before the test.
+                var rect = new Rectangle((int) (Position.X - sprite.Origin.X), (int) (Position.Y - sprite.Origin.Y),
+                                         sprite.Tex.Width, sprite.Tex.Height);
+                rotatedRect = new RotatedRectangle(rect, Rotation, new Vector2(rect.X + sprite.Origin.X, rect.Y + sprite.Origin.Y));
                 Vector2? collPoint = Vector2.Zero;
                 if (!Statics.ship.Enabled || GameState.EndLevel)
                     return;
