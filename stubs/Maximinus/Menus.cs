@@ -49,7 +49,6 @@ namespace Maximinus.Menus
             }
         }
 
-
         public abstract void HandleInput(Utils.Input.ActionMenu action);
     }
 
