@@ -38,11 +38,11 @@ namespace Space
             {
                 // Parallax factor per layer: layer 1 moves at 1.1x the camera, and the others at
                 // (i+2)/count. With 4 layers, layer 0 moves at 0.5x and layer 3 at 1.25x.
-                Vector2 focus = Camera.Focus * ((i == 1) ? 1.1f : (float)(i + 2) / (float)texs.Count);
+                Vector2 focus = Camera.Focus * ((i == 1) ? 1.1f : (float)(i + 2) / texs.Count);
                 Texture2D tex = texs[i];
                 // Later layers get a larger depth ratio, which lerps toward BackgroundMin so they
                 // sort in front under BackToFront.
-                float depth = (float)i / (float)texs.Count;
+                float depth = (float)i / texs.Count;
                 focus *= -1f;
                 // Wraps the offset into one tile period and then into [0, size), since C# % keeps
                 // the sign of the dividend. Example: width 512, offset -700 gives -188, then 324.
@@ -57,7 +57,7 @@ namespace Space
                 Vector2 orig = Vector2.UnitX * (focus.X - tex.Width) + Vector2.UnitY * (focus.Y - tex.Height);
                 for (int sideX = 0; sideX < 2; sideX++)
                     for (int sideY = 0; sideY < 2; sideY++)
-                        Statics.draw2D.SpriteBatch.Draw(tex, orig + Vector2.UnitX * (float)sideX * (float)tex.Width + Vector2.UnitY * (float)sideY * (float)tex.Height, null, Color.DarkGray, 0, Vector2.Zero, 1f, SpriteEffects.None, MathHelper.Lerp(Statics.Depths.BackgroundMax, Statics.Depths.BackgroundMin, depth));
+                        Statics.draw2D.SpriteBatch.Draw(tex, orig + Vector2.UnitX * sideX * tex.Width + Vector2.UnitY * sideY * tex.Height, null, Color.DarkGray, 0, Vector2.Zero, 1f, SpriteEffects.None, MathHelper.Lerp(Statics.Depths.BackgroundMax, Statics.Depths.BackgroundMin, depth));
             }
             Statics.draw2D.SpriteBatch.End();
         }

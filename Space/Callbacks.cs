@@ -33,7 +33,7 @@ namespace Space
 			{
 				if(v == 1)
 				{
-					if(GameState.InSubMenu) {((Maximinus.Menus.Screen)Draws.infoScreen).HandleInput(Maximinus.Utils.Input.ActionMenu.Press); return;}
+					if(GameState.InSubMenu) {Draws.infoScreen.HandleInput(Maximinus.Utils.Input.ActionMenu.Press); return;}
 					Audio.PlaySFX(Audio.SFXID.Menu);
 					// The last level slot opens the info sub-menu rather than starting a level.
 					if(Updates.MenuSelection == Levels.LevelCount - 1) { GameState.InSubMenu = true; Draws.infoScreen.DefaultSelection = 0;}
@@ -242,7 +242,7 @@ namespace Space
 		{
 			// With a pad connected, the switch to the menu runs when the two-second fade finishes;
 			// otherwise it happens immediately.
-			if(((Maximinus.Utils.Input)Statics.input).PadIndexFound)
+			if(Statics.input.PadIndexFound)
 			{
 				Statics.ship.ResetLife();
 				Draws.FadeToBlackTimer.Reset(Updates.gameTime.TotalGameTime.TotalSeconds, 2.00f);

@@ -40,7 +40,7 @@ namespace Space
             {
                 // Shifts the start up by half the block height so the lines sit vertically centred
                 // on pos; each line is then centred horizontally by half its own width.
-                var yStart = Vector2.UnitX * (float)pos.X + Vector2.UnitY * (float)(pos.Y + 2 - Statics.draw2D.Font.LineSpacing * lines.Count / 2);
+                var yStart = Vector2.UnitX * pos.X + Vector2.UnitY * (pos.Y + 2 - Statics.draw2D.Font.LineSpacing * lines.Count / 2);
                 for (int i = 0; i < lines.Count; ++i)
                 {
                     Statics.draw2D.SpriteBatch.DrawString(Statics.draw2D.Font, lines[i],
@@ -174,14 +174,14 @@ namespace Space
 
             // The pivot is at 9/10 of the face height, so it tilts around the neck instead of its
             // middle.
-            rotatingFaceOrigin = new Vector2((float)(texes[0].Width / 2), (float)(texes[0].Height * 9 / noiseTileNumber));
+            rotatingFaceOrigin = new Vector2(texes[0].Width / 2, texes[0].Height * 9 / noiseTileNumber);
             // Because SpriteBatch draws around the origin, the rectangle is offset by the origin
             // to keep the unrotated face in place.
             rotatingFaceRect = new Rectangle(rect.X + (int)rotatingFaceOrigin.X, rect.Y + (int)rotatingFaceOrigin.Y + 24, rect.Width, rect.Height);
 
             neckRect = new Rectangle(rect.Center.X - neckTex.Width / 2, rect.Center.Y - neckTex.Height / 2 + 24, neckTex.Width, neckTex.Height);
 
-            bulleArrowPos = Vector2.UnitX * (float)rotatingFaceRect.Center.X + Vector2.UnitY * (float)(rotatingFaceRect.Center.Y - 160);
+            bulleArrowPos = Vector2.UnitX * rotatingFaceRect.Center.X + Vector2.UnitY * (rotatingFaceRect.Center.Y - 160);
             bulleMaxRect = new Rectangle((int)(bulleArrowPos.X + Statics.Textures.Bulle1.Width + 6), (int)(bulleArrowPos.Y - 6) + 6, 300, 90 * 2 + 6);
 
             int noiseTexWidth = 375;

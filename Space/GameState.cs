@@ -45,7 +45,7 @@ namespace Space
             get
             {
                 // Mode values 1 to 4 fit in a byte.
-                return (byte)((int)Mode);
+                return (byte)Mode;
             }
         }
 

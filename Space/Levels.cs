@@ -57,7 +57,7 @@ namespace Space
                 Vector2 relativePos = new Vector2(Statics.ship.Position.X / (Levels.CurrentLevel.LevelSize.X * Levels.CurrentLevel.Scale), Statics.ship.Position.Y / (Levels.CurrentLevel.LevelSize.Y * Levels.CurrentLevel.Scale));
                 Rectangle rectangle = Levels.Drawer.DotInMapWithRatio(relativePos);
                 Levels.mapCroppedBox.Draw();
-                Statics.draw2D.SpriteBatch.Draw(CurrentLevel.Map, new Vector2((float)Levels.mapDestRect.Center.X, (float)Levels.mapDestRect.Center.Y), new Rectangle?(Levels.croppedSrc), new Color(Vector3.One * 0.5f), 0f, Levels.croppedOrigin, 1f, SpriteEffects.None, Statics.Depths.UI + 0.01f);
+                Statics.draw2D.SpriteBatch.Draw(CurrentLevel.Map, new Vector2(Levels.mapDestRect.Center.X, Levels.mapDestRect.Center.Y), new Rectangle?(Levels.croppedSrc), new Color(Vector3.One * 0.5f), 0f, Levels.croppedOrigin, 1f, SpriteEffects.None, Statics.Depths.UI + 0.01f);
                 // Hides the ship dot once the ship leaves the 0 to 1 level range, since
                 // DotInMapWithRatio does not clamp.
                 if (Statics.ship.Enabled && !GameState.EndLevel && relativePos.X > 0f && relativePos.Y > 0f && relativePos.X < 1f && relativePos.Y < 1f)
@@ -198,7 +198,7 @@ namespace Space
             Vector2 startpos = new Vector2(CurrentLevel.start.X, CurrentLevel.start.Y) * CurrentLevel.Scale;
             //start map for drawing initialisation
             Point size = new Point(CurrentLevel.MapBorderX.Y - CurrentLevel.MapBorderX.X, CurrentLevel.MapBorderY.Y - CurrentLevel.MapBorderY.X);
-            float ratio = (float)size.X / (float)size.Y;
+            float ratio = (float)size.X / size.Y;
             // Fits the map border into a 250-pixel box while keeping its aspect. Example: a
             // 400x200 border gives ratio 2 and a size of 250x125.
             Point rectSize = new Point((ratio > 1) ? 250 : (int)(250f * ratio), (ratio < 1) ? 250 : (int)(250f / ratio));
@@ -209,7 +209,7 @@ namespace Space
             // referencePoint is the resulting inset in map pixels on each side.
             Vector2 ratioPerPixel = new Vector2(75f / CurrentLevel.LevelSize.X, 41.25f/ CurrentLevel.LevelSize.Y); //75, 41.25
             Point referencePoint = new Point((int)(CurrentLevel.Map.Width * ratioPerPixel.X), (int)(CurrentLevel.Map.Height * ratioPerPixel.Y));
-            endPosRect = Drawer.DotInMapWithRatio(new Vector2((float)CurrentLevel.EndPos1.X / ((float)CurrentLevel.LevelSize.X * (float)CurrentLevel.Scale), (float)CurrentLevel.EndPos1.Y / ((float)CurrentLevel.LevelSize.Y * (float)CurrentLevel.Scale)));
+            endPosRect = Drawer.DotInMapWithRatio(new Vector2(CurrentLevel.EndPos1.X / ((float)CurrentLevel.LevelSize.X * CurrentLevel.Scale), CurrentLevel.EndPos1.Y / ((float)CurrentLevel.LevelSize.Y * CurrentLevel.Scale)));
             // The cropped source loses referencePoint on both sides, so its width is Map.Width -
             // 2*inset.
             croppedSrc = new Rectangle(referencePoint.X, referencePoint.Y, CurrentLevel.Map.Width - referencePoint.X * 2, CurrentLevel.Map.Height - referencePoint.Y * 2);

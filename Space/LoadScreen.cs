@@ -58,15 +58,15 @@ namespace Space
                 // Steps the dot around the outline at 10 positions per second from startTime and
                 // wraps with %.
                 int offset = ((int)((Updates.gameTime.TotalGameTime.TotalSeconds - startTime) * 10)) % dotOffset.Length;
-                Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Dot.Tex, centerPos + dotOffset[offset] * (float)Statics.Textures.Dot.Tex.Width, null, Utils.ColorWithAlpha(Color.Red, alpha), 0f, Statics.Textures.Dot.Origin * 0 + Statics.Textures.Load1.Origin, 1f, SpriteEffects.None, 0f);
+                Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Dot.Tex, centerPos + dotOffset[offset] * Statics.Textures.Dot.Tex.Width, null, Utils.ColorWithAlpha(Color.Red, alpha), 0f, Statics.Textures.Dot.Origin * 0 + Statics.Textures.Load1.Origin, 1f, SpriteEffects.None, 0f);
                 centerPos.Y += Statics.draw2D.ScreenSize.Y * 0.125f;
-                Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Load2.Tex, centerPos + Vector2.UnitY * (float)Statics.Textures.Dot.Tex.Height / 2f, null, Utils.ColorWithAlpha(Color.White, alpha), 0f, Statics.Textures.Load2.Origin, 1f, SpriteEffects.None, 0f);
+                Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Load2.Tex, centerPos + Vector2.UnitY * Statics.Textures.Dot.Tex.Height / 2f, null, Utils.ColorWithAlpha(Color.White, alpha), 0f, Statics.Textures.Load2.Origin, 1f, SpriteEffects.None, 0f);
                 // Draws one column of two dots for each completed load step reported by
                 // LevelReader.
                 for (int i = 0; i < LevelReader.LoadStatus; i++)
                 {
                     Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Dot.Tex, centerPos + Vector2.UnitX * (Statics.Textures.Dot.Tex.Width * (i + 1.5f) - Statics.Textures.Load2.Origin.X), null, Utils.ColorWithAlpha(Color.Red, alpha), 0f, Statics.Textures.Dot.Origin, 1f, SpriteEffects.None, 0f);
-                    Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Dot.Tex, centerPos + Vector2.UnitX * (Statics.Textures.Dot.Tex.Width * (i + 1.5f) - Statics.Textures.Load2.Origin.X) + Vector2.UnitY * (float)Statics.Textures.Dot.Tex.Height, null, Utils.ColorWithAlpha(Color.Red, alpha), 0f, Statics.Textures.Dot.Origin, 1f, SpriteEffects.None, 0f);
+                    Statics.draw2D.SpriteBatch.Draw(Statics.Textures.Dot.Tex, centerPos + Vector2.UnitX * (Statics.Textures.Dot.Tex.Width * (i + 1.5f) - Statics.Textures.Load2.Origin.X) + Vector2.UnitY * Statics.Textures.Dot.Tex.Height, null, Utils.ColorWithAlpha(Color.Red, alpha), 0f, Statics.Textures.Dot.Origin, 1f, SpriteEffects.None, 0f);
                 }
                 // Stops the timer once the slide-out completes, which ends the loading-screen
                 // branch on the next frame.
