@@ -156,11 +156,8 @@ namespace Space
             else
             {
                 //handle direction here
-                GamePadState gps = Multiplayer.CurrentState(pIndex);
-                GamePadThumbSticks gtThumbstick = gps.ThumbSticks;
-                Callbacks.HandleDirection(gtThumbstick.Left);
-                gtThumbstick = Multiplayer.CurrentState(pIndex).ThumbSticks;
-                Callbacks.HandleDirection(gtThumbstick.Right);
+                Callbacks.HandleDirection(Multiplayer.CurrentState(pIndex).ThumbSticks.Left);
+                Callbacks.HandleDirection(Multiplayer.CurrentState(pIndex).ThumbSticks.Right);
                 Callbacks.HandleDirection(DPadVectorStatic(Multiplayer.CurrentState(pIndex)));
             }
             //pause button

@@ -195,7 +195,7 @@ namespace Space
             LevelReader.dev = Statics.draw2D.Device;
             levels[CurrentIndex].Load(levelContent);
 
-            Vector2 startpos = new Vector2(CurrentLevel.start.X, CurrentLevel.start.Y) * CurrentLevel.Scale;
+            Vector2 startpos = CurrentLevel.start * CurrentLevel.Scale;
             //start map for drawing initialisation
             Point size = new Point(CurrentLevel.MapBorderX.Y - CurrentLevel.MapBorderX.X, CurrentLevel.MapBorderY.Y - CurrentLevel.MapBorderY.X);
             float ratio = (float)size.X / size.Y;

@@ -416,9 +416,8 @@ namespace Space
             if(GameState.IsFullThrottle && !RecoveringFromCollision && GameState.MovementStarted)
                 thrust = 1;
 
-            var ratio = thrust;
             IsThrustEngaged = (thrust > 0);
-            ThrustRatio = ratio;
+            ThrustRatio = thrust;
             if (thrust > 0)
             {
                 velocity += (thrust * thrustFactor) * DirectionOpposite;
@@ -443,12 +442,10 @@ namespace Space
 			Vector2 collisionPos = Vector2.Zero;
             Vector2 impactDirNorm = Vector2.Zero;
 
-            var veloToCompute = velocity * 1;
-
 			// The ship moves and its pending rotation is applied only if the swept path with the
 			// rotated mask is clear. On a hit, position and rotation stay unchanged and the bounce
 			// only changes velocity.
-			if (Collision.CheckNewPos(position, position + veloToCompute, Radius, TestedCollisionDataRotated, out criticitySens, out collisionPos, out impactDirNorm))
+			if (Collision.CheckNewPos(position, position + velocity, Radius, TestedCollisionDataRotated, out criticitySens, out collisionPos, out impactDirNorm))
 			{
 				position += velocity;
 				boundingRect.X = (int)(position.X - Radius);
@@ -603,21 +600,18 @@ namespace Space
         {
             float res, angle1, angle2;
 
-            Vector2 _v1 = v1;
-            Vector2 _v2 = v2;
-
             // Returns 0 for a zero-length vector, which would otherwise give NaN after
             // normalizing.
             if (v1.Length() == 0 || v2.Length() == 0)
                 return 0;
 
-            _v1.Normalize();
-            _v2.Normalize();
+            v1.Normalize();
+            v2.Normalize();
 
             // Only the X component is used through Acos, so each angle falls in [0, 180] and
             // ignores the sign of Y. The result is the difference folded into [0, 90].
-            angle1 = (float)Math.Acos(_v1.X);
-            angle2 = (float)Math.Acos(_v2.X);
+            angle1 = (float)Math.Acos(v1.X);
+            angle2 = (float)Math.Acos(v2.X);
 
             angle1 = MathHelper.ToDegrees(angle1);
             angle2 = MathHelper.ToDegrees(angle2);
