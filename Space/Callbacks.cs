@@ -80,8 +80,8 @@ namespace Space
 					{
 						if(levelData == -1) continue;
 						Vector2 vect2 = Vector2.Normalize(Draws.levelChoosePositions[levelData] - vect1);
-						float aa = Vector2.Distance(stick2, vect2);
-						if(aa < angle) {angle = aa; newSelectionLevel = levelData;}
+						float distance = Vector2.Distance(stick2, vect2);
+						if(distance < angle) {angle = distance; newSelectionLevel = levelData;}
 					}
 
 					// The nearest direction is picked first and checked for unlock afterwards, so

@@ -103,7 +103,7 @@ namespace Space
             //impact point in x/y only for dir
             Vector2 impactDirNorm = Vector2.Zero;
             //point
-            Vector2 qpp = Vector2.Zero;
+            Vector2 towardObstacle = Vector2.Zero;
             // Entries set to (-1,-1) and tiles outside the level array are skipped by the bounds
             // test.
             foreach (Point tileIndex in tileIndexes)
@@ -135,27 +135,27 @@ namespace Space
                         distance = d;
 
                         //where we impact on the obstacle
-                        qpp = new Vector2(pawnIndex.X * Levels.CurrentLevel.Scale - impact.X,
+                        towardObstacle = new Vector2(pawnIndex.X * Levels.CurrentLevel.Scale - impact.X,
                             pawnIndex.Y * Levels.CurrentLevel.Scale - impact.Y);
-                        qpp.Normalize();
+                        towardObstacle.Normalize();
 
                         //impact is orthogonal to the ship
-                        Vector2 impDir = MyMath.Vector2Orthogonal(Vector2.Normalize(qpp));
-                        // If the impact is exactly at the tile centre, qpp is zero and normalizing
-                        // gives NaN. In that case the direction falls back to the ship's own
-                        // motion.
+                        Vector2 impDir = MyMath.Vector2Orthogonal(Vector2.Normalize(towardObstacle));
+                        // If the impact is exactly at the tile centre, towardObstacle is zero and
+                        // normalizing gives NaN. In that case the direction falls back to the
+                        // ship's own motion.
                         if (float.IsNaN(impDir.X) || float.IsNaN(impDir.Y))
                         {
                             //hand fix, if the ship collides exactly between two sprites, we get NaN collision direction
-                            qpp = Vector2.Normalize(testedPos - previousPos);
-                            impDir = MyMath.Vector2Orthogonal(qpp);
+                            towardObstacle = Vector2.Normalize(testedPos - previousPos);
+                            impDir = MyMath.Vector2Orthogonal(towardObstacle);
                         }
                         impactDir.X = impDir.X;
                         impactDir.Y = impDir.Y;
                         impactDir.Z = impact.X;
                         impactDir.W = impact.Y;
 
-                        impactDirNorm = qpp;
+                        impactDirNorm = towardObstacle;
                     }
                 }
             }

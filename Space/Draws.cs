@@ -830,7 +830,7 @@ namespace Space
 			levelChoosePositions = new Vector2[totalBoxes];
 			levelNameSizes = new Vector2[totalBoxes];
 			levelNames = new string[totalBoxes];
-			Vector2 posgid = Statics.draw2D.ScreenSize;
+			Vector2 screenSize = Statics.draw2D.ScreenSize;
 			levelLink = new RoundLine(Vector2.Zero, Vector2.Zero);
 
 			// Def : levelId[n] = 2^n + (level - 2^n + 1) * (2^n) => first at (0, posy), 2nd at (posx, posy)
@@ -841,14 +841,14 @@ namespace Space
 				// Top row of the map: cells 1, 2, 4 and 8 (indices 0, 1, 3, 7) at 20% screen
 				// height, spaced 11% of the width apart from 45%. With a 1280 wide screen, cell 8
 				// lands at x = 1280 * 0.78 = 998.4.
-				BuildCell((int)Math.Pow(2, i), new Vector2(posgid.X * (0.45f + i * 0.11f), posgid.Y * 0.2f));
+				BuildCell((int)Math.Pow(2, i), new Vector2(screenSize.X * (0.45f + i * 0.11f), screenSize.Y * 0.2f));
 			}
 			// Bottom row at 80% height: counter goes 15, 19, 21, 22 (steps of 4, 2, 1, 0), so cell
 			// 22 (index 21) is the far right end of the map.
 			int counter = 15;
 			for (int i = 0; i < 4; i++)
 			{
-				BuildCell(counter, new Vector2(posgid.X * (0.55f + i * 0.11f), posgid.Y * 0.8f));
+				BuildCell(counter, new Vector2(screenSize.X * (0.55f + i * 0.11f), screenSize.Y * 0.8f));
 				counter += (int)Math.Pow(2, 2 - i);
 			}
 			for (int i = 0; i < 2; i++)

@@ -147,13 +147,13 @@ namespace Space
                 return new Point(-1, -1);
             return new Point((int)(worldPos.X / CurrentLevel.Scale), (int)(worldPos.Y / CurrentLevel.Scale));
         }
-        public static Vector2 LevelPixeToWorldPos(Point levelPos)
+        public static Vector2 LevelPixelToWorldPos(Point levelPos)
         {
             return new Vector2(levelPos.X * CurrentLevel.Scale, levelPos.Y * CurrentLevel.Scale);
         }
-        public static Vector3 LevelPixeToWorldPos3D(Point levelPos)
+        public static Vector3 LevelPixelToWorldPos3D(Point levelPos)
         {
-            return new Vector3(LevelPixeToWorldPos(levelPos).X, LevelPixeToWorldPos(levelPos).Y, 0f);
+            return new Vector3(LevelPixelToWorldPos(levelPos).X, LevelPixelToWorldPos(levelPos).Y, 0f);
         }
         #endregion
         #region Methods

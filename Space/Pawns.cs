@@ -33,7 +33,7 @@ namespace Space
         public static Vector2 endAnimOffset;
         public static Rectangle EndRect;
         public static Color[] EndPosCollData;
-        public static EndPos_Particles endParticles2;
+        public static EndPos_Particles endParticles;
         public static CollisionParticles collisionParticles;
         public static TailParticles tail;
 
@@ -86,7 +86,7 @@ namespace Space
                 texStartPart = content.Load<Sprite>(Statics.ContentDirs.Sprites + "startPart1");
                 startOffset = new Vector2(texStart.Tex.Width/2, texStart.Tex.Height/2);
                 startPartOffset = new Vector2(texStartPart.Tex.Width/2, texStartPart.Tex.Height/2);
-                endParticles2 = new EndPos_Particles(game, Statics.draw2D.SpriteBatch, Statics.ContentDirs.Textures + "spark-particle", 82,
+                endParticles = new EndPos_Particles(game, Statics.draw2D.SpriteBatch, Statics.ContentDirs.Textures + "spark-particle", 82,
                                                      Statics.Depths.ThrustParticlesMin + 0.1f, Statics.Depths.ThrustParticlesMax + 0.1f);
                 collisionParticles = new CollisionParticles(game, Statics.draw2D.SpriteBatch, Statics.ContentDirs.PixelTex, 10,
                                                             Statics.Depths.ThrustParticlesMin + 0.1f, Statics.Depths.ThrustParticlesMax + 0.1f);
@@ -112,7 +112,7 @@ namespace Space
                 // End particles are emitted on two of every three frames, and only once all keys
                 // are active.
                 if (MaximinusGame.CurrentFrame%3 != 0 && Key.AllKeysActivated)
-                    endParticles2.AddParticles(Levels.CurrentLevel.EndPos1);
+                    endParticles.AddParticles(Levels.CurrentLevel.EndPos1);
             }
 
             public override void Draw(GameTime gameTime)
@@ -152,7 +152,7 @@ namespace Space
 
                 if (Utils.IsVisible(Camera.WorldPosToScreenPos_Float(Levels.CurrentLevel.EndPos1), 1, 1,
                                     2*EndPos_Particles.Radius, 2*EndPos_Particles.Radius, false, Statics.draw2D.ScreenSizePoint))
-                    endParticles2.DrawManual(gameTime);
+                    endParticles.DrawManual(gameTime);
                 collisionParticles.DrawManual(gameTime);
                 tail.DrawManual(gameTime);
             }
@@ -1011,9 +1011,8 @@ namespace Space
                         return true;
                     }
 
-                    // The name is misleading: this holds the position before the move, used as the
-                    // start of the wall-collision trace.
-                    var velocity = Position;
+                    // The start of the wall-collision trace.
+                    var previousPosition = Position;
                     // Disable the turn towards the ship if it isn't there no more
                     if (!Statics.ship.Enabled)
                         TurnSpeed = 0;
@@ -1030,7 +1029,7 @@ namespace Space
                     }
 
                     // no matter what kind of projectile, it has to be destroyed when it gets close to a wall
-                    collTraj.Reset(Camera.LevelPos(velocity), Camera.LevelPos(Position));
+                    collTraj.Reset(Camera.LevelPos(previousPosition), Camera.LevelPos(Position));
                     for (var j = 0; alive && j < collTraj.Points.Count; ++j)
                     {
                         var curP = collTraj.Points[j];

@@ -155,7 +155,7 @@ namespace Space.Tests
             f.Until(() => Pawns.Key.AllKeysActivated, 5);
             f.KeyUp(Keys.Space);
             f.Frames(10);
-            Assert.True(f.On(() => AnyActive(Pawns.endParticles2)));
+            Assert.True(f.On(() => AnyActive(Pawns.endParticles)));
             Assert.False(Progression.IsLevelUnlocked(1));
 
             f.On(() => ship.Reset(new Vector2(Pawns.EndRect.Center.X, Pawns.EndRect.Center.Y)));
