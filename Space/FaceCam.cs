@@ -347,7 +347,7 @@ namespace Space
                                 if (Math.Abs(gforce) > 0.2f)
                                 {
                                     rotation += gforce * MathHelper.TwoPi / 120f;
-                                    rotation = MathHelper.Clamp(rotation, -MathHelper.PiOver4 * 2 / 3, maxRot);
+                                    rotation = MathHelper.Clamp(rotation, -maxRot, maxRot);
                                 }
                                 else
                                 {

@@ -53,7 +53,7 @@ namespace Space
                 }
                 if (FaceCam.Instance.NoiseEnabled)
                     if (FaceCam.noise != null)
-                        Statics.draw2D.SpriteBatch.Draw(FaceCam.noise, Levels.croppedDestRect, new Rectangle?(new Rectangle(0, Utils.IndexOnTime_Increasing(15, 10) * Levels.croppedDestRect.Height, Levels.croppedDestRect.Width, Levels.croppedDestRect.Height)), FaceCam.Instance.NoiseColor, 0f, Vector2.Zero, SpriteEffects.None, Statics.Depths.UI);
+                        Statics.draw2D.SpriteBatch.Draw(FaceCam.noise, Levels.croppedDestRect, new Rectangle?(new Rectangle(0, Utils.IndexOnTime_Increasing(15, FaceCam.noiseTileNumber) * Levels.croppedDestRect.Height, Levels.croppedDestRect.Width, Levels.croppedDestRect.Height)), FaceCam.Instance.NoiseColor, 0f, Vector2.Zero, SpriteEffects.None, Statics.Depths.UI);
                 Vector2 relativePos = new Vector2(Statics.ship.Position.X / (Levels.CurrentLevel.LevelSize.X * Levels.CurrentLevel.Scale), Statics.ship.Position.Y / (Levels.CurrentLevel.LevelSize.Y * Levels.CurrentLevel.Scale));
                 Rectangle rectangle = Levels.Drawer.DotInMapWithRatio(relativePos);
                 Levels.mapCroppedBox.Draw();
@@ -199,9 +199,9 @@ namespace Space
             //start map for drawing initialisation
             Point size = new Point(CurrentLevel.MapBorderX.Y - CurrentLevel.MapBorderX.X, CurrentLevel.MapBorderY.Y - CurrentLevel.MapBorderY.X);
             float ratio = (float)size.X / size.Y;
-            // Fits the map border into a 250-pixel box while keeping its aspect. Example: a
+            // Fits the map border into a MapSize (250) box while keeping its aspect. Example: a
             // 400x200 border gives ratio 2 and a size of 250x125.
-            Point rectSize = new Point((ratio > 1) ? 250 : (int)(250f * ratio), (ratio < 1) ? 250 : (int)(250f / ratio));
+            Point rectSize = new Point((ratio > 1) ? Drawer.MapSize : (int)(Drawer.MapSize * ratio), (ratio < 1) ? Drawer.MapSize : (int)(Drawer.MapSize / ratio));
             mapDestRect = new Rectangle((int)(Statics.draw2D.ScreenSizePoint.X * 0.95f - rectSize.X), (int)(Statics.draw2D.ScreenSizePoint.Y * 0.94f - rectSize.Y), rectSize.X, rectSize.Y);
             mapBox.Rect = mapDestRect;
 

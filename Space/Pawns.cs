@@ -535,7 +535,7 @@ namespace Space
                 get { return AnimStartTime != -1; }
             }
             #endregion
-            public Key(Vector2 p, LevelData.KeyOrientation orientation) : base(p, Statics.Textures.KeyOriented[(int)orientation], true, 1)
+            public Key(Vector2 p, LevelData.KeyOrientation orientation) : base(p, Statics.Textures.KeyOriented[(int)orientation], true, NonDestructibleIDCustom)
             {
                 this.orientation = orientation;
                 AnimStartTime = -1;
@@ -1077,8 +1077,7 @@ namespace Space
                     if (type != ProjectileType.Laser && !GameState.EndLevel && Statics.ship.Enabled && Vector2.Distance(Statics.ship.Position, Position) <
                         Statics.ship.Radius + Radius * Levels.CurrentLevel.Scale)
                     {
-                        // 200f / 30 is the same value as Pawn.BlastSpeed.
-                        Statics.ship.CollisionPawnCallback(Position, 200f / 30);
+                        Statics.ship.CollisionPawnCallback(Position, BlastSpeed);
                         Ship.sparks.AddParticles(Position);
                         alive = false;
                         return true;
