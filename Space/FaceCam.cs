@@ -174,7 +174,7 @@ namespace Space
 
             // The pivot is at 9/10 of the face height, so it tilts around the neck instead of its
             // middle.
-            rotatingFaceOrigin = new Vector2(texes[0].Width / 2, texes[0].Height * 9 / noiseTileNumber);
+            rotatingFaceOrigin = new Vector2(texes[0].Width / 2, texes[0].Height * 9 / 10);
             // Because SpriteBatch draws around the origin, the rectangle is offset by the origin
             // to keep the unrotated face in place.
             rotatingFaceRect = new Rectangle(rect.X + (int)rotatingFaceOrigin.X, rect.Y + (int)rotatingFaceOrigin.Y + 24, rect.Width, rect.Height);

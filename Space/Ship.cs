@@ -31,7 +31,7 @@ namespace Space
         const float veloMinAfterRebound = 1f;
 
         const float thrustOffsetFromShipFactor = 15f;
-        const int collDataTileNumber = (int)thrustOffsetFromShipFactor;
+        const int collDataTileNumber = 15;
 
         public static readonly int LifeMax = 5;
 
@@ -222,7 +222,7 @@ namespace Space
 
             for (int i = 0; i < collDataTileNumber; ++i)
             {
-                float theta = (MathHelper.TwoPi * i) / thrustOffsetFromShipFactor;
+                float theta = (MathHelper.TwoPi * i) / collDataTileNumber;
 
                 Matrix mat = Matrix.CreateRotationZ(theta);
 
@@ -280,7 +280,7 @@ namespace Space
                 // For example, t = π gives 15·0.5 = 7.5, which becomes index 7. The modulo in
                 // TestedCollisionDataRotated guards t landing exactly on 2π after float rounding,
                 // which would give 15.
-                int ri = (int)((thrustOffsetFromShipFactor) * (t / MathHelper.TwoPi));
+                int ri = (int)(collDataTileNumber * (t / MathHelper.TwoPi));
 
                 return ri;
 			}
@@ -403,7 +403,7 @@ namespace Space
                 // end-animation offset instead of the position.
                 velocity *= 0.95f;
                 Pawns.endAnimOffset += velocity;
-                alpha = Maximinus.Utils.decrementRatio(alpha, collDataTileNumber);
+                alpha = Maximinus.Utils.decrementRatio(alpha, 15);
                 colorEnd.A = (byte)(alpha * 255);
                 return;
             }
