@@ -64,13 +64,13 @@ namespace Space.Tests
         {
             MenuScreen menu = InfoMenu();
             Enabled(menu);
-            var input = new MaximinusPart1Tests.TestInput();
+            var input = new TimerInputThreadStorageTests.TestInput();
             FieldInfo keysField = typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
             object sdlKeys = keysField.GetValue(null);
             try
             {
                 // While A is down, Callbacks.HandleThrust_Analog hands a Press on at every update.
-                MaximinusPart1Tests.Hold(Keys.Space);
+                TimerInputThreadStorageTests.Hold(Keys.Space);
                 for (int i = 0; i < 3; i++)
                 {
                     input.GetCurrentState();
@@ -78,7 +78,7 @@ namespace Space.Tests
                     input.UpdatePreviousStates();
                 }
                 Assert.Equal(1, menu.Selection);
-                MaximinusPart1Tests.Hold();
+                TimerInputThreadStorageTests.Hold();
                 input.GetCurrentState();
                 input.UpdatePreviousStates();
             }

@@ -1,5 +1,5 @@
-// Tests of the rules the game rests on in part 1 of the replacement of the maker's library
-// (Maximinus): timer, pad input with the keyboard standing in, worker thread, save file.
+// Tests of the rules the game rests on in the replacement of the maker's library (Maximinus):
+// timer, pad input with the keyboard standing in, worker thread, save file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,7 @@ using Timer = Maximinus.Timer;
 
 namespace Space.Tests
 {
-    public class MaximinusPart1Tests
+    public class TimerInputThreadStorageTests
     {
         static GameTime At(double seconds)
         {
